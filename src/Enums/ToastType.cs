@@ -1,0 +1,12 @@
+namespace Elbenor.Enums
+{
+    /// <summary>
+    /// Toast styling choices.
+    /// </summary>
+    public enum ToastType
+    {
+        Info,
+        Success,
+        Error
+    }
+}

@@ -1,0 +1,28 @@
+using AutoMapper;
+using Elbenor.Dto;
+using Elbenor.Models;
+
+namespace Elbenor;
+
+public static class Globals
+{
+    public const string ServerUrl = "https://www.pilgrimage-service.example";
+    public static IMapper AutoMapper { get; set; }
+
+    /// <summary>
+    /// Must run before any mapping through AutoMapper; until then the property is null.
+    /// </summary>
+    public static void ConfigureAutoMapper()
+    {
+        var autoMapper = new MapperConfiguration(x =>
+        {
+            x.CreateMap<MenuItemDto, MenuItem>();
+            x.CreateMap<ContentItemDto, ContentItem>();
+            x.CreateMap<LocationDto, Location>();
+            x.CreateMap<BaseEventDto, BaseEvent>();
+            x.CreateMap<EventDto, Event>();
+        });
+        // The mapper is built once and shared across the app through this static property.
+        AutoMapper = autoMapper.CreateMapper();
+    }
+}

@@ -1,0 +1,53 @@
+using Android.Graphics;
+using Android.Webkit;
+using Elbenor.Controls;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Controls;
+using WebView = Android.Webkit.WebView;
+
+namespace Elbenor.Platforms.Android.Controls;
+
+/// <summary>
+/// Forwards page events to the MAUI ExtendedWebView and sizes it to its content.
+/// </summary>
+public class ExtendedWebViewClient : WebViewClient
+{
+    private readonly ExtendedWebView _webViewHandler;
+
+    public ExtendedWebViewClient(ExtendedWebView webViewHandler)
+    {
+        _webViewHandler = webViewHandler;
+    }
+
+    public override void OnPageStarted(WebView? view, string? url, Bitmap? favicon)
+    {
+        // No source is known at page start, so null is passed.
+        var eventArgs = new WebNavigatingEventArgs(Microsoft.Maui.WebNavigationEvent.NewPage, null!, url);
+        _webViewHandler.FireNavigating(eventArgs);
+
+        base.OnPageStarted(view, url, favicon);
+    }
+
+    public override async void OnPageFinished(WebView? view, string? url)
+    {
+        if (view != null)
+        {
+            // Waits up to 10 × 100 ms = 1 s for content height to become non-zero; it may still be
+            // 0 afterwards.
+            var count = 10;
+
+            while (view.ContentHeight == 0 && count-- > 0)
+            {
+                await Task.Delay(100);
+            }
+
+            // Lets the control grow to the page height, e.g. for use inside a scroll view.
+            _webViewHandler.HeightRequest = view.ContentHeight;
+            var streamWebViewSource = new UrlWebViewSource { Url = url };
+            var webViewEventArgs = new WebNavigatedEventArgs(Microsoft.Maui.WebNavigationEvent.NewPage, streamWebViewSource, url!, WebNavigationResult.Success);
+            _webViewHandler.FireNavigated(webViewEventArgs);
+        }
+
+        base.OnPageFinished(view, url);
+    }
+}
