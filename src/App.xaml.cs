@@ -20,7 +20,7 @@ public partial class App : Application
 
         // The navigation root is wrapped in a NavigationPage so that pages and modals can be
         // pushed; its Navigation is handed to ServiceHelper right after, so it must be set first.
-        this.MainPage = new NavigationPage(new Views.MainPage());
+        this.MainPage = new Controls.ElbenorNavigationPage(new Views.MainPage());
 
         ServiceHelper.InitializeNavigation(this.MainPage.Navigation);
     }

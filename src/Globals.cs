@@ -1,12 +1,14 @@
 using AutoMapper;
 using Elbenor.Dto;
 using Elbenor.Models;
+using Location = Elbenor.Models.Location;
+using MenuItem = Elbenor.Models.MenuItem;
 
 namespace Elbenor;
 
 public static class Globals
 {
-    public const string ServerUrl = "https://www.pilgrimage-service.example";
+    public static string ServerUrl => Environment.GetEnvironmentVariable("ELBENOR_SERVER_URL") ?? "https://www.pilgrimage-service.example";
     public static IMapper AutoMapper { get; set; }
 
     /// <summary>

@@ -46,6 +46,7 @@ public static class MauiProgram
         builder.Services.AddMemoryCache();
         builder.Services.AddSingleton<ISettingService, SettingService>();
         builder.Services.AddSingleton<DataController>();
+        builder.Services.AddSingleton<ILocationRepository, LocationRepository>();
         builder.Services.AddScoped<IAuthTokenService, AuthTokenService>();
 
         builder.Services.AddRefitClient<IElbenorApi>(new RefitSettings()
@@ -55,7 +56,7 @@ public static class MauiProgram
                 // A new AuthTokenService is created for each request instead of the registered
                 // scoped one, so it does not share state with it.
                 var authService = new AuthTokenService();
-                return authService.GetBearerTokenAsync(message);
+                return new ValueTask<string>(authService.GetBearerTokenAsync(message)!);
             }
         }).ConfigureHttpClient(c =>
         {

@@ -4,7 +4,6 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using FFImageLoading;
-using FFImageLoading.Transformations;
 using Elbenor.Dto;
 using Elbenor.Enums;
 using Elbenor.Helper;
@@ -21,6 +20,8 @@ using ImageSource = Microsoft.Maui.Controls.ImageSource;
 using INavigation = Microsoft.Maui.Controls.INavigation;
 using Page = Microsoft.Maui.Controls.Page;
 using AppTheme = Microsoft.Maui.ApplicationModel.AppTheme;
+using Location = Elbenor.Models.Location;
+using MenuItem = Elbenor.Models.MenuItem;
 
 namespace Elbenor.Controller;
 
@@ -723,7 +724,7 @@ public class ContentController : IContentController
         return (ImageSource)"topimage.jpg";
     }
 
-    public static HtmlWebViewSource CreateContent(string? content)
+    public static HtmlWebViewSource CreateContent(string? content = null)
     {
         var html = new StringBuilder();
         html.Append("<html>");

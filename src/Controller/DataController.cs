@@ -3,6 +3,8 @@ using Elbenor.Enums;
 using Elbenor.Models;
 using SQLite;
 using System.Diagnostics;
+using Location = Elbenor.Models.Location;
+using MenuItem = Elbenor.Models.MenuItem;
 
 namespace Elbenor.Controller
 {
@@ -201,6 +203,12 @@ namespace Elbenor.Controller
             await InitDatabase();
             // Looks the location up by its primary key.
             return await _dataBase.FindAsync<Location>(itemId);
+        }
+
+        public async Task<List<Location>> GetLocations()
+        {
+            await InitDatabase();
+            return await _dataBase.Table<Location>().ToListAsync();
         }
 
         public async Task<int> DeleteLocation(int itemId)

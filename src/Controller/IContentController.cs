@@ -7,6 +7,8 @@ using Elbenor.Services;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Networking;
 using Refit;
+using Location = Elbenor.Models.Location;
+using MenuItem = Elbenor.Models.MenuItem;
 
 namespace Elbenor.Controller
 {

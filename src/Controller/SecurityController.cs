@@ -29,7 +29,7 @@ namespace Elbenor.Controller
             if (DateTime.UtcNow.Subtract(_settingService.EmergencyTime).TotalMinutes > 65)
             {
                 _settingService.EmergencyGuid = Guid.NewGuid();
-                _settingService.EmergencyTime = DateTime.Now;
+                _settingService.EmergencyTime = DateTime.UtcNow;
             }
 
             var emergencyDto = new EmergencyDto

@@ -8,7 +8,6 @@ using Microsoft.Maui.Devices;
 using Elbenor.Models;
 using Elbenor.Helper;
 using Elbenor.Services;
-using Elbenor.ViewModels;
 
 using MenuItem = Elbenor.Models.MenuItem;
 

@@ -17,6 +17,7 @@ using Microsoft.Maui.Devices;
 using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Graphics;
 using MenuItem = Elbenor.Models.MenuItem;
+using Location = Microsoft.Maui.Devices.Sensors.Location;
 
 namespace Elbenor.Views;
 
@@ -333,8 +334,8 @@ public partial class MainPage : ElbenorContentPage {
         //Set security information
         _isSecurityCase = false;
         var infoState = await _securityController.GetSecurityInformation();
-        // A null result is treated like Green, and the random header image is shown.
-        if (infoState != null && infoState.SecurityState != SecurityState.Green) {
+        // A null result is treated like Safe, and the random header image is shown.
+        if (infoState != null && infoState.SecurityState != SecurityState.Safe) {
             _messageId = infoState.LastSecurityMessageId;
             PanelTopImage.IsVisible = false;
             if (infoState.SecurityState == SecurityState.Warning) {

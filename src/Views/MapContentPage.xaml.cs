@@ -16,6 +16,7 @@ using Microsoft.Maui.Devices.Sensors;
 using Newtonsoft.Json;
 using BruTile.Predefined;
 using MenuItem = Elbenor.Models.MenuItem;
+using Location = Microsoft.Maui.Devices.Sensors.Location;
 
 namespace Elbenor.Views;
 

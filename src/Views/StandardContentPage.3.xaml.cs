@@ -1,15 +1,9 @@
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using Elbenor.Controls;
-using Elbenor.ViewModels;
 using Elbenor.Models;
 using FFImageLoading.Maui;
-using Elbenor.Services.Interfaces;
 using Elbenor.Services;
-using Elbenor.Constants;
-using Elbenor.Extensions;
-using Elbenor.Interfaces;
-using Elbenor.Interfaces.Services;
 using System.ComponentModel;
 using Mapsui.Extensions;
 using ContentView = Microsoft.Maui.Controls.ContentView;

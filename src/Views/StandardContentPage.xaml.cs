@@ -16,6 +16,8 @@ using Mapsui.UI.Maui;
 using Mapsui.Widgets;
 using Mapsui.Widgets.ButtonWidget;
 using Color = System.Drawing.Color;
+using Location = Elbenor.Models.Location;
+using Brush = Mapsui.Styles.Brush;
 
 namespace Elbenor.Views;
 
@@ -38,6 +40,8 @@ public partial class StandardContentPage : ElbenorContentPage
         _contentController = ServiceHelper.GetService<IContentController>();
         _menuItem = menuItem;
         ContentLoadedEvent += ContentLoaded;
+        ListViewEvents.ItemTemplate = LoadDataTemplate();
+        MapContent.Info += Map_Info;
         if (_menuItem != null)
         {
             Title = _menuItem.Label;
@@ -303,8 +307,8 @@ public partial class StandardContentPage : ElbenorContentPage
             var mapOptions = new MapLaunchOptions { Name = _location.Name, NavigationMode = NavigationMode.Walking };
 
             await Microsoft.Maui.ApplicationModel.Map.OpenAsync(
-                _location.Latitude, 
-                _location.Longitude, 
+                (double)_location.Latitude, 
+                (double)_location.Longitude, 
                 mapOptions);
         }
     }
@@ -441,7 +445,7 @@ public partial class StandardContentPage : ElbenorContentPage
             // into a Mapsui color with full alpha for the map background.
             var map = new Mapsui.Map
             {
-                BackColor = new Mapsui.Styles.Color(mapColor.R, mapColor.B, mapColor.G, 255),
+                BackColor = new Mapsui.Styles.Color(mapColor.R, mapColor.G, mapColor.B, 255),
                 Widgets =
                 {
                     new MapInfoWidget(),
@@ -495,8 +499,8 @@ public partial class StandardContentPage : ElbenorContentPage
             // its own.
             if (_location != null && _location.Longitude > 0 && _location.Latitude > 0)
             {
-                centerLat = _location.Latitude;
-                centerLon = _location.Longitude;
+                centerLat = (double)_location.Latitude;
+                centerLon = (double)_location.Longitude;
                 
                 //reduziert Deckkraft des Marker Panel,wenn ein weiterer Marker existiert/hinzugefügt wird
                 var features = ServiceHelper.GetService<ILocationRepository>().GetPoints();
@@ -507,7 +511,7 @@ public partial class StandardContentPage : ElbenorContentPage
                 {
                     foreach (var f in features)
                     {
-                        if (f["Id"] != null && (int)f["Id"] != _location.Id)
+                        if (f["Id"] != null && (int)f["Id"] != _location.LocationId)
                         {
                             // Points without an Opacity attribute lead to the lighter 0.7, points
                             // that already have one lead to 0.5, so the pin does not flicker when
@@ -519,7 +523,7 @@ public partial class StandardContentPage : ElbenorContentPage
 
                 // Map coordinates are in spherical mercator (EPSG:3857), so the longitude and
                 // latitude are projected before the pin is placed.
-                var sphericalMercatorCoordinate = SphericalMercator.FromLonLat(_location.Longitude, _location.Latitude).ToMPoint();
+                var sphericalMercatorCoordinate = SphericalMercator.FromLonLat((double)_location.Longitude, (double)_location.Latitude).ToMPoint();
                 var point = new PointFeature(sphericalMercatorCoordinate)
                 {
                     Styles = { new SymbolStyle
@@ -536,12 +540,12 @@ public partial class StandardContentPage : ElbenorContentPage
                         MaxVisible = 8000.0
                     } },
                     ["Name"] = _location.Name,
-                    ["Address"] = _location.FullAddress,
+                    ["Address"] = _location.Address,
                     ["Phone"] = _location.Phone,
                     ["Website"] = _location.Website,
                     ["Description"] = _location.Description,
                     ["Opacity"] = opacity,
-                    ["Id"] = _location.Id, 
+                    ["Id"] = _location.LocationId, 
                 };
                 // Features is reassigned rather than mutated, so the layer sees the new sequence
                 // that includes this pin.
@@ -586,6 +590,8 @@ public partial class StandardContentPage : ElbenorContentPage
                     mapView.Map.CRS = "EPSG:3857";
                     break;
             }
+
+            MapPanel.IsVisible = true;
         }
     }
 

@@ -11,7 +11,7 @@ namespace Refit.Implementation
     [global::MelneNor.Preserve]
     [global::System.Reflection.Obfuscation(Exclude = true)]
     [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-    static class Generated
+    static class GeneratedElbenor
     {
         /// <summary>
         /// This class implements the interface both publicly and explicitly. Calls made through
