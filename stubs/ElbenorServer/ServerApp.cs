@@ -11,7 +11,7 @@ namespace ElbenorServer;
 
 public class ServerApp
 {
-    private static readonly string[] ServerFields = { "internal", "lastChange", "html", "images", "locationIds", "locationId", "eventIds" };
+    private static readonly string[] ServerFields = { "internal", "lastChange", "html", "images", "locationIds", "eventIds" };
 
     private readonly JsonObject _data;
     private readonly string _folder;
@@ -93,6 +93,7 @@ public class ServerApp
     private JsonObject ContentDto(JsonNode content, HttpRequest request)
     {
         var dto = Copy(content)!.AsObject();
+        dto.Remove("locationId");
         dto["content"] = Int(content, "contentType") switch
         {
             1 => new JsonArray((content["images"]?.AsArray() ?? new JsonArray()).Select(i => (JsonNode)new JsonObject

@@ -38,8 +38,8 @@ public static class Phone
     {
         Folder = folder;
         Directory.CreateDirectory(folder);
-        // .NET reads the application data folder from XDG_CONFIG_HOME on Linux.
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(folder, "config"));
+        // .NET reads the application data folder from XDG_CONFIG_HOME on Linux, if it exists.
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(folder, "config")).FullName);
         Online = true;
         Position = null;
         Outside.Clear();

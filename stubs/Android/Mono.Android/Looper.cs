@@ -55,11 +55,20 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
         }
     }
 
+    /// <summary>Queues work; work for a main thread that has ended (an app closed before) is dropped.</summary>
     public void Post(Action work)
     {
+        if (_queue.IsAddingCompleted)
+            return;
         Interlocked.Increment(ref _pending);
-        if (!_queue.TryAdd(work))
+        try
+        {
+            _queue.Add(work);
+        }
+        catch (InvalidOperationException)
+        {
             Interlocked.Decrement(ref _pending);
+        }
     }
 
     public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));

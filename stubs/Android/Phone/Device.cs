@@ -24,8 +24,21 @@ namespace Android.Host;
 public sealed class Device
 {
     private static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(300);
+    private static int _requests;
+
+    static Device()
+    {
+        // The phone knows its open network requests: the app has not settled while one runs.
+        System.Diagnostics.ActivitySource.AddActivityListener(new System.Diagnostics.ActivityListener
+        {
+            ShouldListenTo = source => source.Name == "System.Net.Http",
+            Sample = (ref System.Diagnostics.ActivityCreationOptions<System.Diagnostics.ActivityContext> _) => System.Diagnostics.ActivitySamplingResult.AllData,
+            ActivityStarted = _ => Interlocked.Increment(ref _requests),
+            ActivityStopped = _ => Interlocked.Decrement(ref _requests)
+        });
+    }
     private readonly Looper _looper;
-    private readonly MauiAppCompatActivity _activity;
+    private MauiAppCompatActivity _activity;
     private IDictionary<string, string> _lastPush;
     private int _toastsShown;
     private int _outsideShown;
@@ -42,15 +55,14 @@ public sealed class Device
         var app = Assembly.Load("Elbenor");
         var applicationType = app.GetTypes().Single(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
         var activityType = app.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
-        _activity = _looper.Invoke(() =>
+        _looper.Invoke(() =>
         {
             var application = (Android.App.Application)Activator.CreateInstance(applicationType, IntPtr.Zero, JniHandleOwnership.DoNotTransfer)!;
             application.OnCreate();
-            var activity = (MauiAppCompatActivity)Activator.CreateInstance(activityType)!;
-            typeof(Activity).GetMethod("OnCreate", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(activity, new object[] { null });
-            return activity;
+            _activity = (MauiAppCompatActivity)Activator.CreateInstance(activityType)!;
+            typeof(Activity).GetMethod("OnCreate", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(_activity, new object[] { null });
+            Layout();
         });
-        Layout();
         Settle();
     }
 
@@ -68,7 +80,7 @@ public sealed class Device
     });
 
     /// <summary>Lays the page in front out on the display, in device-independent units.</summary>
-    private void Layout() => _looper.Invoke(() =>
+    private void Layout()
     {
         var display = Phone.Display;
         var size = new Microsoft.Maui.Graphics.Size(display.Width / display.Density, display.Height / display.Density);
@@ -77,15 +89,19 @@ public sealed class Device
             page.CrossPlatformMeasure(size.Width, size.Height);
             page.CrossPlatformArrange(new Microsoft.Maui.Graphics.Rect(Microsoft.Maui.Graphics.Point.Zero, size));
         }
-    });
+    }
 
     /// <summary>Runs a command, waits until the app has settled and returns the screen.</summary>
     public string Run(string command)
     {
         var parts = command.Trim().Split(' ', 2);
         var argument = parts.Length > 1 ? parts[1].Trim() : string.Empty;
-        var done = _looper.Invoke(() => Execute(parts[0], argument));
-        Layout();
+        var done = _looper.Invoke(() =>
+        {
+            var executed = Execute(parts[0], argument);
+            Layout();
+            return executed;
+        });
         Settle();
         return (done ? string.Empty : $"?? {command}\n") + Screen();
     }
@@ -94,7 +110,7 @@ public sealed class Device
     public void Settle(int timeoutMs = 15000)
     {
         var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-        while (!_looper.IsIdle(Quiet) && DateTime.UtcNow < end)
+        while ((!_looper.IsIdle(Quiet) || Volatile.Read(ref _requests) > 0) && DateTime.UtcNow < end)
             Thread.Sleep(20);
     }
 
