@@ -132,9 +132,9 @@ public sealed class Device
                 return Tap(argument);
             case "type":
                 var words = argument.Split(' ', 2);
-                return Named<Entry>(words[0]) is { } entry && (entry.Text = words.Length > 1 ? words[1] : string.Empty) != null;
+                return Named<Entry>(words[0]) is { } entry && Do(() => entry.Text = words.Length > 1 ? words[1] : string.Empty);
             case "toggle":
-                return Named<Switch>(argument) is { } toggle && (toggle.IsToggled = !toggle.IsToggled) | true;
+                return Named<Switch>(argument) is { } toggle && Do(() => toggle.IsToggled = !toggle.IsToggled);
             case "link":
                 return Views(Page).OfType<WebView>().FirstOrDefault(w => w.Handler?.PlatformView is Android.Webkit.WebView) is { } web
                        && Do(() => ((Android.Webkit.WebView)web.Handler!.PlatformView!).LoadUrl(argument));
@@ -177,6 +177,9 @@ public sealed class Device
         }
     }
 
+    /// <summary>What a touch on a view with a tap gesture raises.</summary>
+    private static readonly MethodInfo SendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!;
+
     private PushManager PushManager => (PushManager)Services.GetRequiredService<IPushManager>();
 
     private static bool Do(Action action)
@@ -203,8 +206,7 @@ public sealed class Device
                     return Do(((IButtonController)button).SendClicked);
                 var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
                 if (tap != null && Matches(view is Label label ? label.Text : (view as Image)?.Source?.ToString()))
-                    return Do(() => typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!
-                        .Invoke(tap, typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!.GetParameters().Length == 1 ? new object[] { view } : new object[] { view, null }));
+                    return Do(() => SendTapped.Invoke(tap, new object[] { view, null }));
                 if (view is ListView list)
                 {
                     var row = Rows(list).FirstOrDefault(r => r.Item != null && r.Texts.Any(Matches));
