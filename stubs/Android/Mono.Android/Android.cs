@@ -227,7 +227,6 @@ namespace Android.App
         {
             public PendingIntent Operation;
             public TimeSpan Interval;
-            public DateTime Due;
             public Timer Timer;
         }
 
@@ -237,7 +236,7 @@ namespace Android.App
             {
                 // Setting an alarm with an equal intent replaces the earlier one.
                 Cancel(operation);
-                var alarm = new Alarm { Operation = operation, Interval = TimeSpan.FromMilliseconds(intervalMillis), Due = DateTime.UtcNow.AddMilliseconds(triggerAtMillis) };
+                var alarm = new Alarm { Operation = operation, Interval = TimeSpan.FromMilliseconds(intervalMillis) };
                 alarm.Timer = new Timer(_ => Host.Looper.Main?.Post(() => Fire(alarm)), null, TimeSpan.FromMilliseconds(triggerAtMillis), alarm.Interval);
                 _alarms.Add(alarm);
             }
@@ -286,7 +285,6 @@ namespace Android.App
 
         private void Fire(Alarm alarm)
         {
-            alarm.Due = DateTime.UtcNow + alarm.Interval;
             var service = (Service)Activator.CreateInstance(alarm.Operation.Intent.ComponentType);
             service.OnStartCommand(alarm.Operation.Intent, StartCommandFlags.None, Interlocked.Increment(ref _startId));
         }
