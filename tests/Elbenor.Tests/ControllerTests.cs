@@ -224,7 +224,7 @@ public sealed class ControllerTests : IDisposable
         settings.Username = string.Empty;
         settings.RegisterGuid = declined.ToString("N");
         phone = _server.Phone(folder);
-        Assert.Contains("<Toast: Ihre Freischaltung für den internen Bereich wurde abgelehnt!>", phone.Screen());
+        Assert.Contains("<Toast: Ihre Freischaltung für den internen Bereich wurde abgelehnt!>", phone.WaitFor("abgelehnt!"));
         Assert.Equal(string.Empty, Get<ISettingService>(phone).RegisterGuid);
     }
 }

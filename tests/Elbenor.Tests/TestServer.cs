@@ -46,11 +46,16 @@ public sealed class TestServer : IDisposable
             return App.Records.Where(r => r.StartsWith(kind, StringComparison.Ordinal)).ToList();
     }
 
-    /// <summary>Boots a phone: a fresh install, or the app started again on the phone with that folder.</summary>
+    /// <summary>
+    /// Boots a phone: a fresh install, or the app started again on the phone with that folder; a
+    /// user waits for the menu.
+    /// </summary>
     public Device Phone(string folder = null)
     {
         Environment.SetEnvironmentVariable("ELBENOR_SERVER_URL", Url);
-        return new Device(folder ?? Directory.CreateTempSubdirectory("elbenor-phone").FullName);
+        var phone = new Device(folder ?? Directory.CreateTempSubdirectory("elbenor-phone").FullName);
+        phone.WaitFor("| Aktuelles");
+        return phone;
     }
 
     /// <summary>A phone whose app has the user's login stored, started again so it uses it.</summary>

@@ -23,7 +23,7 @@ namespace Android.Host;
 
 public sealed class Device
 {
-    private static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(300);
+    private static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(400);
     private static int _requests;
 
     static Device()
@@ -66,7 +66,7 @@ public sealed class Device
         Settle();
     }
 
-    public DialogScreen Dialogs => (DialogScreen)UserDialogs.Instance;
+    public DialogScreen Dialogs => UserDialogs.Instance as DialogScreen;
 
     public IServiceProvider Services => IPlatformApplication.Current!.Services;
 
@@ -106,12 +106,27 @@ public sealed class Device
         return (done ? string.Empty : $"?? {command}\n") + Screen();
     }
 
-    /// <summary>Waits until the main thread has had nothing to do for a while.</summary>
+    /// <summary>
+    /// Waits until the main thread has had nothing to do, no request is open and the screen has
+    /// stayed the same for a while.
+    /// </summary>
     public void Settle(int timeoutMs = 15000)
     {
         var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-        while ((!_looper.IsIdle(Quiet) || Volatile.Read(ref _requests) > 0) && DateTime.UtcNow < end)
-            Thread.Sleep(20);
+        var screen = string.Empty;
+        var since = DateTime.UtcNow;
+        while (DateTime.UtcNow < end)
+        {
+            Thread.Sleep(50);
+            // Reading the screen is main-thread work too, so only the queue's emptiness counts here;
+            // a loading dialog says the app is still at work.
+            var busy = !_looper.IsIdle(TimeSpan.Zero) || Volatile.Read(ref _requests) > 0 || Dialogs?.LoadingText != null;
+            var now = busy ? null : Screen(false);
+            if (now != screen)
+                (screen, since) = (now, DateTime.UtcNow);
+            else if (now != null && DateTime.UtcNow - since > Quiet)
+                return;
+        }
     }
 
     /// <summary>Waits until the screen shows the text; returns the last screen either way.</summary>
