@@ -11,7 +11,6 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
     private readonly BlockingCollection<Action> _queue = new();
     private readonly Thread _thread;
     private int _pending;
-    private long _lastWorkTicks = DateTime.UtcNow.Ticks;
 
     public static Looper Main { get; private set; }
 
@@ -49,7 +48,6 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
             }
             finally
             {
-                Interlocked.Exchange(ref _lastWorkTicks, DateTime.UtcNow.Ticks);
                 Interlocked.Decrement(ref _pending);
             }
         }
@@ -103,8 +101,8 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
         return true;
     });
 
-    /// <summary>True when nothing is queued and nothing ran for the given time.</summary>
-    public bool IsIdle(TimeSpan quiet) => Volatile.Read(ref _pending) == 0 && DateTime.UtcNow.Ticks - Interlocked.Read(ref _lastWorkTicks) > quiet.Ticks;
+    /// <summary>True when nothing is queued or running.</summary>
+    public bool IsIdle => Volatile.Read(ref _pending) == 0;
 
     public bool IsDispatchRequired => Thread.CurrentThread != _thread;
 

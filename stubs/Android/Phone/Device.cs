@@ -118,9 +118,8 @@ public sealed class Device
         while (DateTime.UtcNow < end)
         {
             Thread.Sleep(50);
-            // Reading the screen is main-thread work too, so only the queue's emptiness counts here;
-            // a loading dialog says the app is still at work.
-            var busy = !_looper.IsIdle(TimeSpan.Zero) || Volatile.Read(ref _requests) > 0 || Dialogs?.LoadingText != null;
+            // A loading dialog says the app is still at work.
+            var busy = !_looper.IsIdle || Volatile.Read(ref _requests) > 0 || Dialogs?.LoadingText != null;
             var now = busy ? null : Screen(false);
             if (now != screen)
                 (screen, since) = (now, DateTime.UtcNow);
