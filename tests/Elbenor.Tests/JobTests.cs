@@ -9,7 +9,6 @@ using Elbenor.Views;
 using FFImageLoading;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Storage;
 
 namespace Elbenor.Tests;
@@ -182,28 +181,36 @@ public sealed class JobTests : IDisposable
     }
 
     [Fact]
-    public void EmergencyCall_IsOfferedWhenLoggedIn_AndTheAlarmSendsFollowUpPositions()
+    public void EmergencyCall_FromTheToolbar_AsksForTheLocation_CallsTheContactPerson_AndTheAlarmFollowsUp()
     {
         var phone = _server.LoggedInPhone();
-        Assert.Contains("Toolbar: [Notruf] [Informationen] [Einstellungen]", phone.Screen());
         Assert.Contains("Aktueller Warnhinweis:\nGewitterwarnung am Nachmittag.", phone.Screen());
 
-        // The toolbar path asks MAUI's Permissions first, which this host's MAUI build cannot answer.
-        phone.Run("tap Notruf");
-        Assert.Contains(Looper.Main.Crashes, e => e.StackTrace!.Contains(nameof(PermissionController.CheckLocationWhenInUsePermission)));
-
-        phone.Run("gps 50.77 6.08");
-        phone.Services.GetRequiredService<ISecurityController>().SendEmergencyCall(new Location(50.77, 6.08), true).Wait();
-        var call = Assert.Single(_server.Records("Notruf pilger"));
-        Assert.Contains("\"setActiveWhenClosed\":true,\"longitude\":6.08,\"latitude\":50.77", call);
+        phone.Run("gps 50.93 6.95");
+        Assert.Contains("<Frage: Standort: Elbenor den Zugriff auf den Standort erlauben? [Zulassen] [Ablehnen]>", phone.Run("tap Notruf"));
+        Assert.Contains("<Frage: Notruf: Sind Sie sich sicher einen NOTRUF an das Organisationsteam absetzen zu wollen? [Ja] [Nein]>", phone.Run("yes"));
+        Assert.Contains("<geöffnet: tel:+49 170 1234567>", phone.Run("yes"));
+        SpinWait.SpinUntil(() => _server.Records("Notruf").Count == 2, 10000);
+        Assert.Contains("\"setActiveWhenClosed\":true,\"longitude\":6.95,\"latitude\":50.93", _server.Records("Notruf pilger")[0]);
+        Assert.Contains("\"setActiveWhenClosed\":false,\"longitude\":6.95,\"latitude\":50.93", _server.Records("Notruf pilger")[1]);
 
         Assert.Contains((typeof(EmergencyCallService), TimeSpan.FromMinutes(1)), Context.AlarmManager.Scheduled);
-        phone.Run("gps 50.78 6.09");
+        phone.Run("gps 50.95 6.97");
         phone.Run("alarm");
-        SpinWait.SpinUntil(() => _server.Records("Notruf").Count == 2, 10000);
-        var followUp = _server.Records("Notruf")[1];
-        Assert.Contains("\"setActiveWhenClosed\":false,\"longitude\":6.09,\"latitude\":50.78", followUp);
-        Assert.Equal(JsonNode.Parse(call[(call.IndexOf('{'))..])!["emergencyId"]!.ToString(), JsonNode.Parse(followUp[(followUp.IndexOf('{'))..])!["emergencyId"]!.ToString());
+        SpinWait.SpinUntil(() => _server.Records("Notruf").Count == 3, 10000);
+        var calls = _server.Records("Notruf");
+        Assert.Contains("\"setActiveWhenClosed\":false,\"longitude\":6.97,\"latitude\":50.95", calls[2]);
+        Assert.Single(calls.Select(c => JsonNode.Parse(c[c.IndexOf('{')..])!["emergencyId"]!.ToString()).Distinct());
+        // The granted permission stays with the install: the next call asks only the question.
+        Assert.Contains("<Frage: Notruf: Sind", phone.Run("tap Notruf"));
+
+        // Denied, the app explains why it needs the location and still calls, without a position.
+        phone = _server.LoggedInPhone();
+        phone.Run("tap Notruf");
+        Assert.Contains("<Hinweis: Standort benötigt: Um Ihnen bei Ihrem Notruf besser helfen zu können, benötigen wir Ihren Standort! [OK]>", phone.Run("no"));
+        Assert.Contains("<Frage: Notruf: Der Standort Zugriff ist auf Ihrem Gerät nicht erlaubt!", phone.Run("yes"));
+        Assert.Contains("<geöffnet: tel:+49 170 1234567>", phone.Run("yes"));
+        Assert.Contains("\"setActiveWhenClosed\":true,\"longitude\":0,\"latitude\":0", _server.Records("Notruf")[3]);
     }
 
     [Fact]

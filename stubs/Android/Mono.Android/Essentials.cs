@@ -59,6 +59,7 @@ public static class Phone
         SetHook(typeof(Map), apps);
         SetHook(typeof(Share), apps);
         SetHook(typeof(Clipboard), apps);
+        PhonePermissions.Install(folder);
     }
 
     /// <summary>Turns the phone: width and height swap and the display change is reported.</summary>
@@ -79,7 +80,7 @@ public static class Phone
     }
 
     /// <summary>Values kept as text in a JSON file, as preferences and secure storage keep them on the phone.</summary>
-    private sealed class StoredValues : IPreferences, ISecureStorage
+    internal sealed class StoredValues : IPreferences, ISecureStorage
     {
         private readonly string _file;
         private readonly Dictionary<string, string> _values;

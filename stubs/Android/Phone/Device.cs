@@ -153,7 +153,7 @@ public sealed class Device
                 return Views(Page).OfType<WebView>().FirstOrDefault(w => w.Handler?.PlatformView is Android.Webkit.WebView) is { } web
                        && Do(() => ((Android.Webkit.WebView)web.Handler!.PlatformView!).LoadUrl(argument));
             case "back":
-                if (Dialogs.CancelLoading())
+                if (PhonePermissions.Answer(false) || Dialogs.CancelLoading())
                     return true;
                 var navigation = ((Window)_activity.MauiWindow).Page!.Navigation;
                 if (navigation.ModalStack.Count > 0)
@@ -161,7 +161,8 @@ public sealed class Device
                 return navigation.NavigationStack.Count > 1 && Do(() => navigation.PopAsync());
             case "yes":
             case "no":
-                return Dialogs.Answer(verb == "yes");
+                // A system dialog stands in front of the app's own.
+                return PhonePermissions.Answer(verb == "yes") || Dialogs.Answer(verb == "yes");
             case "choose":
                 return Dialogs.Choose(argument);
             case "refresh":
@@ -373,6 +374,8 @@ public sealed class Device
             screen.AppendLine($"<Frage: {confirm.Title}: {confirm.Message} [{confirm.Ok}] [{confirm.Cancel}]>");
         if (dialogs.Sheet is { } sheet)
             screen.AppendLine($"<Auswahl: {sheet.Title}: {string.Join(" ", sheet.Options.Append(sheet.Cancel).Where(o => o != null).Select(o => $"[{o.Text}]"))}>");
+        if (PhonePermissions.Dialog is { } system)
+            screen.AppendLine(system.ToString());
         lock (dialogs.Toasts)
         {
             foreach (var toast in dialogs.Toasts.Skip(_toastsShown))
