@@ -14,6 +14,9 @@ namespace Elbenor;
 
 public partial class App : Application
 {
+    /// <summary>The cancellable loading dialog, which HideLoading does not reach.</summary>
+    private static IProgressDialog? _cancelLoading;
+
     public App()
     {
         InitializeComponent();
@@ -75,14 +78,14 @@ public partial class App : Application
             {
                 // The cancellable dialog pops the top modal only when more than one page is on the
                 // modal stack, then hides the loading dialog.
-                _ = UserDialogs.Instance.Loading(displayText, async () =>
+                _cancelLoading = UserDialogs.Instance.Loading(displayText, async () =>
                 {
                     if (Application.Current?.MainPage?.Navigation.ModalStack.Count > 1)
                     {
                         _ = await Application.Current.MainPage.Navigation.PopModalAsync();
                     }
 
-                    UserDialogs.Instance.Loading(default).Hide();
+                    _cancelLoading?.Hide();
                 }, default!, true);
             }
             else
@@ -92,6 +95,7 @@ public partial class App : Application
         }
         else
         {
+            _cancelLoading?.Hide();
             UserDialogs.Instance.HideLoading();
         }
     }

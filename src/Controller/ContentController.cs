@@ -763,10 +763,9 @@ public class ContentController : IContentController
 
             if (find.Count > 0)
             {
-                foreach (var item in find)
-                {
-                    content = content.Replace(item, Functions.InvertHexColor(item));
-                }
+                // One pass over the matches, so a colour is never inverted twice and a short code
+                // does not replace the start of a longer one.
+                content = hexRegex.Replace(content, match => Functions.InvertHexColor(match.Value));
             }
         }
 
@@ -963,7 +962,7 @@ public class ContentController : IContentController
 
     private static async Task<byte[]?> DownloadImageAsync(string imageUrl)
     {
-        var httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
+        using var httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
         try
         {
             using (var httpResponse = await httpClient.GetAsync(imageUrl))

@@ -15,47 +15,57 @@ namespace Elbenor.Controller
     public class DataController
     {
         private SQLiteAsyncConnection _dataBase;
+        private readonly SemaphoreSlim _initLock = new(1, 1);
 
         /// <summary>
-        /// Opens the connection once; later calls return at once because the field is already set.
+        /// Opens the connection once; callers that come while it is being opened wait until the
+        /// tables exist, and later calls return at once because the field is already set.
         /// </summary>
         public async Task InitDatabase()
         {
-            if (_dataBase != null)
-            {
-                return;
-            }
-
-            // When the installed app version differs from the stored one, the database file is
-            // deleted so the tables are rebuilt from scratch. Any failure here is only traced, and
-            // opening continues with whatever file is present.
+            await _initLock.WaitAsync();
             try
             {
-                var deviceInformation = new DeviceInformation();
-                if (deviceInformation.AppVersion != Elbenor.Services.SettingService.GetAppVersion())
+                if (_dataBase != null)
                 {
-                    File.Delete(GetDatabasePath());
-                    // The new version is stored only after the delete returned without throwing,
-                    // so a failed delete is retried on the next start.
-                    Elbenor.Services.SettingService.SetAppVersion(deviceInformation.AppVersion);
+                    return;
                 }
-            }
-            catch (Exception exception)
-            {
-                Trace.WriteLine(exception);
-            }
 
-            // The second argument makes SQLite-net store DateTime values as ticks.
-            _dataBase = new SQLiteAsyncConnection(GetDatabasePath(), true);
-            // Create the tables
-            await _dataBase.CreateTableAsync<MenuItem>();
-            await _dataBase.CreateTableAsync<ContentItem>();
-            await _dataBase.CreateTableAsync<Location>();
-            await _dataBase.CreateTableAsync<Event>();
-            await _dataBase.CreateTableAsync<MenuItemEvent>();
-            // Write-ahead logging is switched on after the tables exist, so it applies to every
-            // later read and write.
-            await _dataBase.EnableWriteAheadLoggingAsync();
+                // When the installed app version differs from the stored one, the database file is
+                // deleted so the tables are rebuilt from scratch. Any failure here is only traced, and
+                // opening continues with whatever file is present.
+                try
+                {
+                    var deviceInformation = new DeviceInformation();
+                    if (deviceInformation.AppVersion != Elbenor.Services.SettingService.GetAppVersion())
+                    {
+                        File.Delete(GetDatabasePath());
+                        // The new version is stored only after the delete returned without throwing,
+                        // so a failed delete is retried on the next start.
+                        Elbenor.Services.SettingService.SetAppVersion(deviceInformation.AppVersion);
+                    }
+                }
+                catch (Exception exception)
+                {
+                    Trace.WriteLine(exception);
+                }
+
+                // The second argument makes SQLite-net store DateTime values as ticks.
+                _dataBase = new SQLiteAsyncConnection(GetDatabasePath(), true);
+                // Create the tables
+                await _dataBase.CreateTableAsync<MenuItem>();
+                await _dataBase.CreateTableAsync<ContentItem>();
+                await _dataBase.CreateTableAsync<Location>();
+                await _dataBase.CreateTableAsync<Event>();
+                await _dataBase.CreateTableAsync<MenuItemEvent>();
+                // Write-ahead logging is switched on after the tables exist, so it applies to every
+                // later read and write.
+                await _dataBase.EnableWriteAheadLoggingAsync();
+            }
+            finally
+            {
+                _initLock.Release();
+            }
         }
 
         public async Task<int> CreateOrUpdateMenuItem(MenuItem item)

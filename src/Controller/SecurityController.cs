@@ -90,12 +90,17 @@ namespace Elbenor.Controller
                 {
                     var success = await _elbenorApi.SendSecurityResponse(response);
 
-                    // The state is saved only when the server confirms. A false reply still
-                    // returns the success result.
+                    // The state is saved only when the server confirms. A false reply returns the
+                    // failure result.
                     if (success)
                     {
                         _settingService.LastAnsweredSecurityMessageId = messageId;
                         _settingService.CurrentSecurityResponseState = myState;
+                    }
+                    else
+                    {
+                        result.Success = false;
+                        result.Message = "Es ist ein Fehler beim Melden ihres Status aufgetreten.";
                     }
 
                 }

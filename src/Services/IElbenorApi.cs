@@ -18,6 +18,7 @@ public interface IElbenorApi
     /// Only call without a bearer header; the credentials go form-urlencoded, not as JSON, and the
     /// returned token authorises the other calls.
     /// </summary>
+    [Headers("Content-Type: application/x-www-form-urlencoded")]
     [Post("/Token")]
     Task<Token> GetBearerTokenAsync([Body(BodySerializationMethod.UrlEncoded)] FormUrlEncodedContent content);
 

@@ -126,8 +126,10 @@ public class ServerApp
 
         app.MapPost("/Token", async (HttpRequest request) =>
         {
-            // The app's client labels every body JSON, so the form is read from the body text.
-            var form = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(await new StreamReader(request.Body).ReadToEndAsync());
+            // A token endpoint takes the credentials only as a form.
+            if (!request.HasFormContentType)
+                return Results.BadRequest();
+            var form = await request.ReadFormAsync();
             var user = List("users").FirstOrDefault(u => u!["username"]?.GetValue<string>() == form["username"] && u["password"]?.GetValue<string>() == form["Password"]);
             if (form["grant_type"] != "password" || user == null)
                 return Results.Unauthorized();

@@ -25,10 +25,12 @@ public sealed class ControllerTests : IDisposable
 
     private static T Get<T>(Android.Host.Device phone) => phone.Services.GetRequiredService<T>();
 
+    private static string DatabasePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Elbenor.db3");
+
     /// <summary>Sets when a stored content was last checked, as if time had passed.</summary>
     private static void AgeContent(int menuId, DateTime lastChange)
     {
-        using var db = new SQLiteConnection(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Elbenor.db3"), true);
+        using var db = new SQLiteConnection(DatabasePath, true);
         db.Execute("UPDATE ContentItem SET LastChange=? WHERE MenuItemId=?", lastChange, menuId);
     }
 
@@ -90,6 +92,13 @@ public sealed class ControllerTests : IDisposable
         await data.InsertMenuItemEvent(new MenuItemEvent { MenuItemId = 77, EventId = 92 });
         await data.InsertMenuItemEvent(new MenuItemEvent { MenuItemId = 78, EventId = 93 });
         Assert.Equal(new[] { 92, 91 }, (await data.GetEvents(77)).Select(e => e.EventId));
+
+        // Two views loading at once from a database not made yet both wait for its tables.
+        SQLiteAsyncConnection.ResetPool();
+        foreach (var file in Directory.GetFiles(Path.GetDirectoryName(DatabasePath)!, "Elbenor.db3*"))
+            File.Delete(file);
+        var fresh = new DataController();
+        await Task.WhenAll(fresh.GetTopMenuItems(), fresh.GetEvents(77));
     }
 
     [Fact]
@@ -99,8 +108,23 @@ public sealed class ControllerTests : IDisposable
         var security = Get<ISecurityController>(phone);
         var settings = Get<ISettingService>(phone);
 
-        await security.SendEmergencyCall(null, true);
-        var first = settings.EmergencyGuid;
+        // On a phone west of Greenwich, too, a call right after the first keeps its id.
+        var zone = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "America/New_York");
+        TimeZoneInfo.ClearCachedData();
+        Guid first;
+        try
+        {
+            await security.SendEmergencyCall(null, true);
+            first = settings.EmergencyGuid;
+            await security.SendEmergencyCall(null);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+        }
+        Assert.Equal(first, settings.EmergencyGuid);
         Assert.Contains("\"longitude\":0,\"latitude\":0", _server.Records("Notruf")[0]);
         settings.EmergencyTime = DateTime.UtcNow.AddMinutes(-64);
         await security.SendEmergencyCall(null);
@@ -109,15 +133,22 @@ public sealed class ControllerTests : IDisposable
         await security.SendEmergencyCall(null);
         Assert.NotEqual(first, settings.EmergencyGuid);
 
-        // The alarm's service sends nothing after an hour, nor without a usable position.
+        // With the location allowed, the alarm's service sends nothing after an hour; within it,
+        // any position, here south of the equator and west of Greenwich.
+        phone.Run("tap Notruf");
+        phone.Run("yes");
+        phone.Run("no");
         phone.Run("gps 50.7 6.1");
         settings.EmergencyTime = DateTime.UtcNow.AddMinutes(-61);
         phone.Run("alarm");
         settings.EmergencyTime = DateTime.UtcNow;
-        phone.Run("gps -33.9 18.4");
+        phone.Run("gps -34.6 -58.4");
         phone.Run("alarm");
+        SpinWait.SpinUntil(() => _server.Records("Notruf").Count == 5, 10000);
         Thread.Sleep(500);
-        Assert.Equal(3, _server.Records("Notruf").Count);
+        var calls = _server.Records("Notruf");
+        Assert.Equal(5, calls.Count);
+        Assert.Contains("\"longitude\":-58.4,\"latitude\":-34.6", calls[4]);
     }
 
     [Fact]
@@ -128,7 +159,8 @@ public sealed class ControllerTests : IDisposable
         var settings = Get<ISettingService>(phone);
 
         var result = await security.SetSecurityResponse(SecurityResponseState.Safe, 6);
-        Assert.True(result.Success);
+        Assert.False(result.Success);
+        Assert.Equal("Es ist ein Fehler beim Melden ihres Status aufgetreten.", result.Message);
         Assert.Equal(SecurityResponseState.NoResponse, settings.CurrentSecurityResponseState);
 
         await security.SetSecurityResponse(SecurityResponseState.NotSafe, 7, 50.1m, 6.2m);

@@ -57,5 +57,7 @@ public sealed class HelperTests : IDisposable
         Assert.Equal("Anna-Lena Muster", Functions.FixNameCases("  aNNA-lena MUSTER "));
         Assert.Equal(("#00FFFF", "#000000", "#12"), (Functions.InvertHexColor("#FF0000"), Functions.InvertHexColor("#FFF"), Functions.InvertHexColor("#12")));
         Assert.Equal("<p style=\"color:#00FFFF\">", ContentController.InvertColors("<p style=\"color:#FF0000\">"));
+        // Each colour once, also beside its own inverse or a short code that starts a longer one.
+        Assert.Equal("color:#00FFFF;background:#FF0000;border:#000000 #000000", ContentController.InvertColors("color:#FF0000;background:#00FFFF;border:#FFF #FFFFFF"));
     }
 }

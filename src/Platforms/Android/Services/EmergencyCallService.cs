@@ -41,9 +41,9 @@ public class EmergencyCallService : global::Android.App.Service
                         var securityController = ServiceHelper.GetService<ISecurityController>();
                         var location = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.High));
 
-                        // Coordinates of zero or below are skipped, so positions west of Greenwich
-                        // or south of the equator are never sent.
-                        if (location != null && location.Latitude > 0 && location.Longitude > 0)
+                        // A fix with a coordinate of exactly 0 is skipped as no position; west of
+                        // Greenwich and south of the equator are sent like any other.
+                        if (location != null && location.Latitude != 0 && location.Longitude != 0)
                         {
                             await securityController.SendEmergencyCall(location, false);
                         }
