@@ -15,8 +15,7 @@ public abstract class ElbenorContentPage : ContentPage
     public bool IsActivePage => _isActivePage;
 
     /// <summary>
-    /// Handler subscribes to the static display event and is never removed, so the page stays
-    /// referenced.
+    /// Handler subscribes to the static display event until the page is taken off the navigation.
     /// </summary>
     protected ElbenorContentPage()
 	{
@@ -41,6 +40,19 @@ public abstract class ElbenorContentPage : ContentPage
         {
             InitializeUi();
  
+        }
+    }
+
+    /// <summary>
+    /// A page taken off the navigation has no parent: it lets go of the static display event, so
+    /// it can be collected and no longer rebuilds on rotation.
+    /// </summary>
+    protected override void OnParentChanged()
+    {
+        base.OnParentChanged();
+        if (Parent == null)
+        {
+            DeviceDisplay.MainDisplayInfoChanged -= DeviceDisplay_MainDisplayInfoChanged;
         }
     }
 

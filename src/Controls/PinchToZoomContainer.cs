@@ -42,11 +42,11 @@ public class PinchToZoomContainer : ContentView
             panGesture.PanUpdated += OnPanUpdated;
             GestureRecognizers.Add(panGesture);
         }
-        // A fresh DisplayInfo rather than the current display, so these pan bounds use its default
-        // size.
-        var displayInfo = new DisplayInfo();
-        _width = displayInfo.Width;
-        _height = displayInfo.Height;
+        // The pan bounds use the current display's size, in device-independent units like the
+        // translations.
+        var displayInfo = DeviceDisplay.MainDisplayInfo;
+        _width = displayInfo.Width / displayInfo.Density;
+        _height = displayInfo.Height / displayInfo.Density;
     }
 
     private void OnPanUpdated(object sender, PanUpdatedEventArgs e)

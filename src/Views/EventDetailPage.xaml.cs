@@ -124,8 +124,8 @@ public partial class EventDetailPage : ElbenorContentPage
     
     private void EventDataLoaded(object sender, EventLoadedEventArgs e)
     {
-        // A null event leaves the loading indicator running and visible, because it is only hidden
-        // here.
+        // A null event means the details could not be loaded: the loading indicator stops and the
+        // user is told.
         if (e.Event != null)
         {
             Dispatcher.Dispatch(() =>
@@ -141,6 +141,15 @@ public partial class EventDetailPage : ElbenorContentPage
                     WebViewContent.IsVisible = true;
                     ContentLabel.IsVisible = true;
                 }
+            });
+        }
+        else
+        {
+            Dispatcher.Dispatch(() =>
+            {
+                LoadingIndicator.IsRunning = false;
+                LoadingIndicator.IsVisible = false;
+                App.ShowToast("Die Veranstaltung konnte nicht geladen werden.", ToastDuration.Long, ToastType.Error);
             });
         }
     }
@@ -227,8 +236,8 @@ public partial class EventDetailPage : ElbenorContentPage
 
     private async void LabelHomepage_OnTapped(object? sender, EventArgs e)
     {
-        // Website als Link öffnen
-        await Launcher.OpenAsync(new Uri($"{LabelInfoHomepage.Text}"));
+        // Website als Link öffnen; eine Website ohne Schema, nur mit Hostnamen, öffnet als http
+        await Launcher.OpenAsync(Uri.TryCreate(LabelInfoHomepage.Text, UriKind.Absolute, out var uri) ? uri : new Uri("http://" + LabelInfoHomepage.Text));
     }
 
     private async void ShowRoute_OnClicked(object? sender, EventArgs e)
@@ -327,10 +336,16 @@ public partial class EventDetailPage : ElbenorContentPage
         // Termindetails im Hintergrund laden
         Task.Run(async () =>
         {
-            EventLoadedEventArgs e = new()
+            EventLoadedEventArgs e = new();
+            try
             {
-                Event = await _contentController.GetEvent(_baseEvent.EventId, false)
-            };
+                e.Event = await _contentController.GetEvent(_baseEvent.EventId, false);
+            }
+            catch (Exception exception)
+            {
+                // A failed load is handed on as no event, so EventDataLoaded still ends the loading.
+                System.Diagnostics.Trace.WriteLine(exception);
+            }
             // Raised from a thread-pool thread with a null sender; EventDataLoaded switches to the
             // dispatcher before touching any view.
             EventDataLoadedEvent.Invoke(null, e);
@@ -398,19 +413,19 @@ public partial class EventDetailPage : ElbenorContentPage
 
                 MapPanel.IsVisible = true;
                 var sphericalMercatorCoordinate = SphericalMercator.FromLonLat((double)_location.Longitude, (double)_location.Latitude);
+                // Zentrieren auf Veranstaltungsort
+                // Set on every load, so after a refresh Home returns to the current venue.
+                mapView.Map.Home = n => n.CenterOnAndZoomTo(sphericalMercatorCoordinate.ToMPoint(), mapView.Map.Navigator.Resolutions[15]);
                 if (!_mapLoaded)
                 {
-                    // The tile layer, the Home delegate and the Info handler are set up only on
-                    // the first successful load; a refresh that reaches this point again keeps
-                    // them, so Info is never subscribed twice.
+                    // The tile layer and the Info handler are set up only on the first successful
+                    // load; a refresh that reaches this point again keeps them, so Info is never
+                    // subscribed twice.
                     mapView.Map.Layers.Add(new TileLayer(KnownTileSources.Create(KnownTileSource.OpenStreetMap))
                     {
                         Name = "Karte"
                     });
 
-                    // Zentrieren auf Veranstaltungsort
-                    mapView.Map.Home = n => n.CenterOnAndZoomTo(sphericalMercatorCoordinate.ToMPoint(), mapView.Map.Navigator.Resolutions[15]);
-                    
                     // Eventhandler zum Anzeigen des Info-Panels für eine ausgewählte Adresse
                     mapView.Info += Map_Info;
                 }

@@ -99,10 +99,11 @@ public partial class GalleryContentPage
         base.OnAppearing();
 
         // The notice is shown when there is no content entry or its content string is empty; a
-        // title that was hidden above stays hidden, so only the short text may show.
+        // title that was hidden above stays hidden, and the short text is shown again for it.
         if (!this._isLoaded)
         {
             this.LabelTitle.Text = "Hinweis:";
+            this.LabelShortDescription.IsVisible = true;
             this.LabelShortDescription.Text = "Die Galerie konnte nicht geladen werden. Versuchen Sie es zu einem späteren Zeitpunkt nochmal.";
         }
     }

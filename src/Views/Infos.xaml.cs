@@ -96,6 +96,9 @@ namespace Elbenor.Views
                         break;
                     case 4: await Navigation.PushAsync(new Licenses()); break;
                 }
+
+                // Cleared, so the same row can be chosen again, e.g. to share once more.
+                MenuList.SelectedItem = null;
             }
         }
     }

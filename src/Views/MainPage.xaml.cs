@@ -171,10 +171,10 @@ public partial class MainPage : ElbenorContentPage {
         if (canUseLocation) {
             try {
                 lastKnownPosition = await Geolocation.GetLastKnownLocationAsync();
-                // The low-accuracy fix replaces the last known location when it succeeds. If it
-                // throws, the last known location read just before it is kept for the alert.
+                // The low-accuracy fix replaces the last known location when it gives one. If it
+                // throws or gives none, the last known location read just before it is kept.
                 lastKnownPosition = await Geolocation.GetLocationAsync(
-                    new GeolocationRequest(GeolocationAccuracy.Low));
+                    new GeolocationRequest(GeolocationAccuracy.Low)) ?? lastKnownPosition;
             }
             catch (FeatureNotSupportedException) {
                 App.ShowToast("Achtung: Standort Zugriff ist auf Ihrem Gerät nicht möglich!", ToastDuration.Long,
@@ -300,11 +300,12 @@ public partial class MainPage : ElbenorContentPage {
         App.ShowLoading(true, "Melde Sicherheitsstatus...", false);
         if (state == SecurityResponseState.NotSafe) {
             // For NotSafe the last known location is the fallback if the high-accuracy request
-            // below fails.
-            position = await Geolocation.GetLastKnownLocationAsync();
+            // below fails or gives none. Without location access both throw, and the report goes
+            // without one.
             try {
+                position = await Geolocation.GetLastKnownLocationAsync();
                 position = await Geolocation.GetLocationAsync(
-                    new GeolocationRequest(GeolocationAccuracy.High));
+                    new GeolocationRequest(GeolocationAccuracy.High)) ?? position;
             }
             catch (Exception x) {
                 System.Diagnostics.Trace.WriteLine(x);

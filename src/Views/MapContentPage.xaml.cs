@@ -46,8 +46,8 @@ public partial class MapContentPage
     {
         base.OnAppearing();
 
-        // Runs on every appearance, so returning to the page adds the tile layer, pin layers and
-        // Info handler again.
+        // Runs on every appearance; the layers and the Info handler of the last appearance are
+        // removed before they are added again, so returning to the page does not stack them.
         _content = await _contentController.GetContent(_menuItem.ItemId, false);
 
         if (_content != null && !string.IsNullOrEmpty(_content.Content))
@@ -60,6 +60,7 @@ public partial class MapContentPage
                 {
                     Name = "Karte"
                 };
+                MapContent.Map.Layers.Clear();
                 MapContent.Map.Layers.Add(tileLayer);
 
                 // Longitude and latitude are reduced separately, so the box spans the extreme
@@ -78,6 +79,7 @@ public partial class MapContentPage
                 CreateMapLayer(locations, LocationType.Accomodation, "Elbenor.Resources.Images.pinblue.png");
                 CreateMapLayer(locations, LocationType.Other, "Elbenor.Resources.Images.pingray.png");
 
+                MapContent.Info -= Map_Info;
                 MapContent.Info += Map_Info;
                 MapContent.Map.Navigator.ZoomToBox(viewBox);
             }
@@ -120,8 +122,8 @@ public partial class MapContentPage
                 InfoPanel.IsVisible = true;
                 SetInfoText(args.MapInfo.Feature);
                 
-                // Merke die aktuelle Position für die Routenfunktion
-                _currentLocation = args.MapInfo.WorldPosition;
+                // Merke die Position des Ortes (nicht die der Berührung) für die Routenfunktion
+                _currentLocation = args.MapInfo.Feature.Extent.Centroid;
             }
             else
             {
@@ -137,8 +139,8 @@ public partial class MapContentPage
 
     private async void LabelHomepage_OnTapped(object? sender, EventArgs e)
     {
-        // Uri throws if the website text is not an absolute address.
-        await Launcher.OpenAsync(new Uri(LabelInfoHomepage.Text));
+        // A website stored without a scheme, just a host name, opens as http.
+        await Launcher.OpenAsync(Uri.TryCreate(LabelInfoHomepage.Text, UriKind.Absolute, out var uri) ? uri : new Uri("http://" + LabelInfoHomepage.Text));
     }
 
     private void SetInfoText(IFeature feature)

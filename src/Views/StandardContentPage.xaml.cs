@@ -173,6 +173,9 @@ public partial class StandardContentPage : ElbenorContentPage
         catch (Exception exception)
         {
             Trace.WriteLine(exception);
+            // The page stays empty, so the loading indicator goes and the user is told.
+            LoadingIndicator.IsVisible = false;
+            App.ShowToast(exception.Message, Enums.ToastDuration.Long, Enums.ToastType.Error);
         }
     }
 
@@ -294,7 +297,8 @@ public partial class StandardContentPage : ElbenorContentPage
     /// </summary>
     private async void LabelHomepage_OnTapped(object sender, EventArgs e)
     {
-        await Launcher.OpenAsync(LabelInfoHomepage.Text);
+        // A website stored without a scheme, just a host name, opens as http.
+        await Launcher.OpenAsync(Uri.TryCreate(LabelInfoHomepage.Text, UriKind.Absolute, out var uri) ? uri : new Uri("http://" + LabelInfoHomepage.Text));
     }
 
     /// <summary>
@@ -582,9 +586,7 @@ public partial class StandardContentPage : ElbenorContentPage
                     pinLayer.DataHasChanged();
                 
                     mapView.Map = map;
-                    // The pin layer was already added to the map above, so here it is added a
-                    // second time.
-                    mapView.Map.Layers.Add(pinLayer);
+                    // The pin layer was already added to the map above.
                     mapView.Map.Navigator.ZoomToBox(pinLayer.Extent.Grow(pinLayer.Extent.Width * 0.2));
                 
                     mapView.Map.CRS = "EPSG:3857";

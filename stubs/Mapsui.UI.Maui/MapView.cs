@@ -51,10 +51,14 @@ namespace Mapsui.UI.Maui
             Map.Home?.Invoke(Map.Navigator);
         }
 
-        /// <summary>A tap on a feature (null: on an empty spot) raises Info with its world position.</summary>
+        /// <summary>
+        /// A tap on a feature (null: on an empty spot) raises Info with the tapped world position;
+        /// as on a phone, the finger lands a few pixels beside the pin's centre.
+        /// </summary>
         public void Tap(ILayer layer, IFeature feature)
         {
-            var position = feature?.Extent.Centroid;
+            var centre = feature?.Extent.Centroid;
+            var position = centre == null ? null : new MPoint(centre.X + 6 * Map.Navigator.Resolution, centre.Y);
             Info?.Invoke(this, new MapInfoEventArgs { MapInfo = new MapInfo { Feature = feature, Layer = layer, WorldPosition = position } });
         }
     }

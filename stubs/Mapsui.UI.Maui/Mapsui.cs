@@ -135,6 +135,8 @@ namespace Mapsui
 
         public bool Remove(ILayer layer) => _layers.Remove(layer);
 
+        public void Clear() => _layers.Clear();
+
         public IEnumerator<ILayer> GetEnumerator() => _layers.ToList().GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

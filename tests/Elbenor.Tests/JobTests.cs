@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using Android.Content;
 using Android.Host;
@@ -108,6 +109,21 @@ public sealed class JobTests : IDisposable
         Assert.StartsWith("=== Bilder\n", screen);
 
         Assert.Contains("gallery1.jpg?width=137&height=137&mode=crop", phone.Run("rotate"));
+
+        // A closed page is let go, so it no longer rebuilds on rotation.
+        var closed = Closed(phone);
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+        Assert.False(closed.IsAlive);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static WeakReference Closed(Android.Host.Device phone)
+    {
+        var page = new WeakReference(phone.Page);
+        phone.Run("back");
+        return page;
     }
 
     [Fact]
@@ -122,6 +138,14 @@ public sealed class JobTests : IDisposable
         Assert.Contains("<geöffnet: tel:+49 241 123456>", phone.Run("tap +49 241 123456"));
         Assert.Contains("<geöffnet: https://www.basilika.example>", phone.Run("tap https://www.basilika.example"));
         Assert.Contains("<Karte: Basilika 50.7747,6.0839 (Walking)>", phone.Run("tap Route"));
+
+        // A website without a scheme opens as http; back on the page, its pins are there once.
+        phone.Run("pin Zeltlager");
+        Assert.Contains("<geöffnet: http://www.zeltlager.example>", phone.Run("tap www.zeltlager.example"));
+        phone.Run("push id=6;title=Hallo;body=Neu;Type=News;openItem=11");
+        phone.Run("open");
+        phone.WaitFor("Web: Abfahrt um 8 Uhr.");
+        Assert.Contains("Karte: Basilika, Zeltlager, Pilgerbüro\n", phone.Run("back"));
     }
 
     [Fact]
@@ -152,6 +176,20 @@ public sealed class JobTests : IDisposable
         Assert.Contains("<Browser: https://www.events-calendar.example/calendar.ics>", phone.Run("choose Link im Browser öffnen"));
 
         Assert.Contains("Lichterprozession\n15.05.2027", phone.Run("refresh"));
+
+        // The venue's website without a scheme opens as http.
+        phone.Run("back");
+        phone.Run("tap Gruppentreffen");
+        phone.WaitFor("Karte: Zeltlager");
+        phone.Run("pin Zeltlager");
+        Assert.Contains("<geöffnet: http://www.zeltlager.example>", phone.Run("tap www.zeltlager.example"));
+
+        // Details that cannot be loaded end the loading with a notice.
+        phone.Run("back");
+        phone.Run("offline");
+        screen = phone.Run("tap Eröffnung");
+        Assert.Contains("<Toast: Die Veranstaltung konnte nicht geladen werden.>", screen);
+        Assert.DoesNotContain("(lädt)", screen);
     }
 
     [Fact]
@@ -177,7 +215,16 @@ public sealed class JobTests : IDisposable
         phone.Run("tap Ändern");
         screen = phone.Run("no");
         Assert.Contains("Status: \nIch bin nicht sicher!\n[Ändern]", screen);
-        Assert.Contains("\"state\":\"notSafe\",\"longitude\":6.2,\"latitude\":50.1", server.Records("Sicherheitsstatus")[1]);
+        Assert.DoesNotContain("<Laden:", screen);
+        // Without location access the report goes without a position; allowed (here for an
+        // emergency call), the next one carries it.
+        Assert.Contains("\"state\":\"notSafe\",\"longitude\":0,\"latitude\":0", server.Records("Sicherheitsstatus")[1]);
+        phone.Run("tap Notruf");
+        phone.Run("yes");
+        phone.Run("no");
+        phone.Run("tap Ändern");
+        phone.Run("no");
+        Assert.Contains("\"state\":\"notSafe\",\"longitude\":6.2,\"latitude\":50.1", server.Records("Sicherheitsstatus")[2]);
     }
 
     [Fact]

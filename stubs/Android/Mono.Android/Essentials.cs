@@ -228,8 +228,14 @@ public static class Phone
 
     private sealed class PhoneGeolocation : IGeolocation
     {
-        public Task<Location> GetLastKnownLocationAsync() => Task.FromResult(Position);
-        public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) => Task.FromResult(Position);
+        public Task<Location> GetLastKnownLocationAsync() => Located();
+        public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) => Located();
+
+        /// <summary>As on Android, the position is given only with the location permission.</summary>
+        private static Task<Location> Located() => PhonePermissions.LocationGranted
+            ? Task.FromResult(Position)
+            : Task.FromException<Location>(new PermissionException("LocationWhenInUse permission was not granted: Denied"));
+
         public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request) => Task.FromResult(false);
 
         public void StopListeningForeground()
