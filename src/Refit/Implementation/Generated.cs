@@ -8,7 +8,7 @@ namespace Refit.Implementation
     /// </summary>
     [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
     [global::System.Diagnostics.DebuggerNonUserCode]
-    [global::MelneNor.Preserve]
+    [global::RefitInternalGenerated.Preserve]
     [global::System.Reflection.Obfuscation(Exclude = true)]
     [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
     static class GeneratedElbenor
@@ -20,7 +20,7 @@ namespace Refit.Implementation
         /// </summary>
         [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
         [global::System.Diagnostics.DebuggerNonUserCode]
-        [global::MelneNor.Preserve]
+        [global::RefitInternalGenerated.Preserve]
         [global::System.Reflection.Obfuscation(Exclude = true)]
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
         class ElbenorServicesIElbenorApi : global::Elbenor.Services.IElbenorApi
@@ -502,7 +502,7 @@ namespace Refit.Implementation
         }
     }
 }
-namespace MelneNor
+namespace RefitInternalGenerated
 {
     /// <summary>
     /// This attribute marks members that the Android linker must keep. Without it, types reached
