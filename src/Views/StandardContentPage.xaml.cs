@@ -152,15 +152,14 @@ public partial class StandardContentPage : ElbenorContentPage
                 }
                 else //Inhalte
                 {
-                    WebViewContent.Source = ContentController.CreateContent();;
+                    WebViewContent.Source = ContentController.CreateContent();
                 }
                 
                 //Wenn Seite Unterseiten hat, diese anzeigen
                 await CreateSubMenu(_menuItem.ItemId, ListViewNavigation);
 
-                // The base call comes after the sections are filled, presumably because the base
-                // class picks the portrait or landscape layout from the visibility of
-                // ListViewNavigation and MapPanel.
+                // The base call comes after the sections are filled, because the landscape layout
+                // it builds depends on the visibility of ListViewNavigation and MapPanel.
                 base.OnAppearing();
 
                 // The WebView body is fetched without a forced refresh, and the loading indicator

@@ -30,25 +30,25 @@ namespace Elbenor.Views
 
                 // The top padding of 8 keeps the bold start time off the cell's upper edge; Fill
                 // lets the tint reach the full row height.
-                var stackLayout1 = new VerticalStackLayout() { VerticalOptions = LayoutOptions.Fill, Padding = new Thickness(0, 8, 0, 0) };
+                var timePanel = new VerticalStackLayout() { VerticalOptions = LayoutOptions.Fill, Padding = new Thickness(0, 8, 0, 0) };
 
                 // The colour is bound on the stack, not the grid, so only the 90-unit left column
                 // is tinted and the name and arrow sit on the page background.
-                stackLayout1.SetBinding(Microsoft.Maui.Controls.VisualElement.BackgroundColorProperty, new Binding("CategoryListColor"));
+                timePanel.SetBinding(Microsoft.Maui.Controls.VisualElement.BackgroundColorProperty, new Binding("CategoryListColor"));
 
-                var lbl1 = new Label
+                var labelStart = new Label
                 {
                     HorizontalOptions = LayoutOptions.Center,
                     FontAttributes = FontAttributes.Bold,
                     FontSize = 16
                 };
-                lbl1.SetBinding(Label.TextProperty, new Binding("EventStart"));
+                labelStart.SetBinding(Label.TextProperty, new Binding("EventStart"));
 
-                stackLayout1.Children.Add(lbl1);
+                timePanel.Children.Add(labelStart);
 
                 // The category is cut to one line with an ellipsis so a long category never grows
                 // the tinted block taller.
-                var lbl2 = new Label
+                var labelCategory = new Label
                 {
                     HorizontalOptions = LayoutOptions.Center,
                     FontAttributes = FontAttributes.Italic,
@@ -56,15 +56,15 @@ namespace Elbenor.Views
                     MaxLines = 1,
                     LineBreakMode = LineBreakMode.TailTruncation,
                 };
-                lbl2.SetBinding(Label.TextProperty, new Binding("Category"));
-                stackLayout1.Children.Add(lbl2);
+                labelCategory.SetBinding(Label.TextProperty, new Binding("Category"));
+                timePanel.Children.Add(labelCategory);
 
                 // No column is set, so the stack takes the grid's default column 0.
-                grdMain.Children.Add(stackLayout1);
+                grdMain.Children.Add(timePanel);
 
                 // Up to two lines of name are shown before truncation, which sets the tallest a
                 // row can become.
-                var lbl3 = new Label
+                var labelName = new Label
                 {
                     VerticalOptions = LayoutOptions.Center,
                     FontSize = 14,
@@ -73,20 +73,20 @@ namespace Elbenor.Views
                     LineBreakMode = LineBreakMode.TailTruncation,
                     MaxLines = 2
                 };
-                Grid.SetColumn(lbl3, 1);
-                lbl3.SetBinding(Label.TextProperty, new Binding("Name"));
-                grdMain.Children.Add(lbl3);
+                Grid.SetColumn(labelName, 1);
+                labelName.SetBinding(Label.TextProperty, new Binding("Name"));
+                grdMain.Children.Add(labelName);
 
-                Image img2 = new Image
+                Image imageForward = new Image
                 {
                     Source = ImageSource.FromFile("icon_forward_lines_gray.png"),
                     Aspect = Aspect.AspectFit,
                     HeightRequest = 15,
                     VerticalOptions = LayoutOptions.Center,
                 };
-                Grid.SetColumn(img2, 2);
+                Grid.SetColumn(imageForward, 2);
 
-                grdMain.Children.Add(img2);
+                grdMain.Children.Add(imageForward);
 
                 // A ViewCell wraps the grid because the list expects cells, not bare views, from
                 // this template.
