@@ -64,20 +64,20 @@ public class DeviceInformation
         var display = DeviceDisplay.MainDisplayInfo;
         int maxSize;
         // A density of 1 leaves raw pixel values.
-        double d = useDensity ? display.Density : 1;
+        double density = useDensity ? display.Density : 1;
 
         // A square display takes the else branch, and both sizes are then the same.
         if (display.Width > display.Height)
         {
             // Casting to int truncates toward zero, so fractional sizes are cut off rather than
             // rounded.
-            maxSize = (int)(display.Width / d);
-            minSize = (int)(display.Height / d);
+            maxSize = (int)(display.Width / density);
+            minSize = (int)(display.Height / density);
         }
         else
         {
-            maxSize = (int)(display.Height / d);
-            minSize = (int)(display.Width / d);
+            maxSize = (int)(display.Height / density);
+            minSize = (int)(display.Width / density);
         }
         
         return maxSize;

@@ -20,7 +20,7 @@ public class PinchToZoomContainer : ContentView
     /// <summary>
     /// Set while zoomed so Started fires once per zoom session and Finished once at the end.
     /// </summary>
-    private bool _stopSwipping;
+    private bool _stopSwiping;
 
     public event EventHandler Started;
     public event EventHandler Finished;
@@ -123,7 +123,7 @@ public class PinchToZoomContainer : ContentView
         _yOffset = 0;
         Content.TranslationX = 0;
         Content.TranslationY = 0;
-        _stopSwipping = false;
+        _stopSwiping = false;
         Finished?.Invoke(this, EventArgs.Empty);
     }
 
@@ -133,9 +133,9 @@ public class PinchToZoomContainer : ContentView
         {
             // Store the current scale factor applied to the wrapped user interface element,
             // and zero the components for the center point of the translate transform.
-            if (_stopSwipping == false)
+            if (_stopSwiping == false)
             {
-                _stopSwipping = true;
+                _stopSwiping = true;
                 Started?.Invoke(this, EventArgs.Empty);
             }
             // Pinch scale is relative to this start value for the whole gesture.
@@ -186,7 +186,7 @@ public class PinchToZoomContainer : ContentView
             // A pinch ending below 1.1 counts as unzoomed and re-enables swiping.
             if (Math.Abs(_currentScale - 1) < 0.1)
             {
-                _stopSwipping = false;
+                _stopSwiping = false;
                 Finished?.Invoke(this, EventArgs.Empty);
             }
         }

@@ -21,7 +21,7 @@ public class SettingService : ISettingService
     private const string SettingsKeyEmergencyTime = "settings_emergencytime";
     private const string SettingsKeyPhoneContactPerson = "settings_phonecontactperson";
     private const string SettingsKeyLastAnsweredSecurityMessageId = "settings_lastanswerdsecuritymessageid";
-    private const string SettingsKeyCurrentSecurityResponseStated = "settings_currentsecurityreponsestate";
+    private const string SettingsKeyCurrentSecurityResponseState = "settings_currentsecurityreponsestate";
     private const string SettingsKeyLastSliderUpdate = "settings_lastsliderupdate";
 
     /// <summary>
@@ -113,7 +113,7 @@ public class SettingService : ISettingService
         get {
             // Matches the enum names written by the setter; any other stored text, including
             // empty, reads as NoResponse.
-            switch(Preferences.Get(SettingsKeyCurrentSecurityResponseStated, SettingsDefault))
+            switch(Preferences.Get(SettingsKeyCurrentSecurityResponseState, SettingsDefault))
             {
                 case "Safe":
                     return Enums.SecurityResponseState.Safe;
@@ -125,7 +125,7 @@ public class SettingService : ISettingService
         }
         set {
             var val = value.ToString();
-            Preferences.Set(SettingsKeyCurrentSecurityResponseStated, val);
+            Preferences.Set(SettingsKeyCurrentSecurityResponseState, val);
         } 
     }
 

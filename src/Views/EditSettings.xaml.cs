@@ -5,12 +5,12 @@ using Elbenor.Services;
 
 namespace Elbenor.Views;
 
+/// <summary>
+/// Settings page: unlocks the internal area by registration or by a manually checked username
+/// and password, and can download all app content.
+/// </summary>
 public partial class EditSettings
 {
-    /// <summary>
-    /// Settings page: unlocks the internal area by registration or by a manually checked username
-    /// and password, and can download all app content.
-    /// </summary>
     private readonly ISettingService _settingService;
     private readonly IContentController _contentController;
     private bool _isFirstTime = true;
@@ -169,27 +169,27 @@ public partial class EditSettings
         {
             // A non-empty username counts as unlocked; otherwise the user must confirm a download
             // limited to public content.
-            var resA = !string.IsNullOrEmpty(_settingService.Username);
-            if (!resA)
+            var downloadConfirmed = !string.IsNullOrEmpty(_settingService.Username);
+            if (!downloadConfirmed)
             {
-                resA = await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync(
+                downloadConfirmed = await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync(
                     "Sie sind nicht für die App freigeschaltet. Der Inhalt ist auf den öffentlich sichtbaren Teil begrenzt. Möchten Sie den Inhalt trotzdem herunterladen?",
                     "App nicht freigeschaltet", "Ja", "Nein");
             }
 
-            if (resA)
+            if (downloadConfirmed)
             {
                 // Without a Wi-Fi profile the user must confirm before downloading over another
                 // connection.
-                var resB = Connectivity.ConnectionProfiles.Contains(ConnectionProfile.WiFi);
-                if (!resB)
+                var connectionConfirmed = Connectivity.ConnectionProfiles.Contains(ConnectionProfile.WiFi);
+                if (!connectionConfirmed)
                 {
-                    resB = await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync(
+                    connectionConfirmed = await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync(
                         "Sie haben keine WLAN Verbindung. Möchten Sie den Inhalt trotzdem herunterladen?",
                         "Kein WLAN", "Ja", "Nein");
                 }
 
-                if (resB)
+                if (connectionConfirmed)
                 {
                     doDownload = true;
                 }

@@ -185,13 +185,13 @@ public partial class EventDetailPage : ElbenorContentPage
         
         // The prefix test also matches "https". A link is handed to an external app only if the
         // launcher can open it; otherwise the WebView navigates itself.
-        var useExternalAppFt = e.Url.StartsWith("http") || e.Url.StartsWith("mailto");
-        if (useExternalAppFt)
+        var useExternalApp = e.Url.StartsWith("http") || e.Url.StartsWith("mailto");
+        if (useExternalApp)
         {
-            useExternalAppFt = await Launcher.CanOpenAsync(new Uri(e.Url));
+            useExternalApp = await Launcher.CanOpenAsync(new Uri(e.Url));
         }
 
-        if (useExternalAppFt)
+        if (useExternalApp)
         {
             e.Cancel = true;
             await Launcher.OpenAsync(new Uri(e.Url));
@@ -255,14 +255,14 @@ public partial class EventDetailPage : ElbenorContentPage
         // Cleared first, so building the toolbar again does not duplicate the two actions.
         ToolbarItems.Clear();
         
-        ToolbarItems.Add(new ToolbarItem("Kalender abonnieren", "icon_calendar_blue.png", CompleteCalender,
+        ToolbarItems.Add(new ToolbarItem("Kalender abonnieren", "icon_calendar_blue.png", CompleteCalendar,
             ToolbarItemOrder.Primary));
         
-        ToolbarItems.Add(new ToolbarItem("In den Kalender kopieren", "icon_calendar_gray.png", CopyToCalender,
+        ToolbarItems.Add(new ToolbarItem("In den Kalender kopieren", "icon_calendar_gray.png", CopyToCalendar,
             ToolbarItemOrder.Primary));
     }
 
-    private async void CopyToCalender()
+    private async void CopyToCalendar()
     {
         // Ics-Datei Generieren
         var calEvent = new Ical.Net.CalendarComponents.CalendarEvent()
@@ -294,7 +294,7 @@ public partial class EventDetailPage : ElbenorContentPage
         await Launcher.OpenAsync(new OpenFileRequest("Veranstaltung", new ReadOnlyFile(file)));
     }
 
-    private void CompleteCalender()
+    private void CompleteCalendar()
     {
         var config = new Acr.UserDialogs.ActionSheetConfig()
         {
@@ -431,7 +431,7 @@ public partial class EventDetailPage : ElbenorContentPage
                 }
                 
                 var marker = MapHelper.CreateMarker(_location);
-                int pinRed = MapHelper.LoadBitmap($"Elbenor.Resources.Images.pinred.png");
+                int pinRed = MapHelper.LoadBitmap("Elbenor.Resources.Images.pinred.png");
                 // The marker layer is looked up by name and replaced on every load, so after a
                 // refresh there is exactly one "Marker" layer showing the current location.
                 var layer = mapView.Map.Layers.FirstOrDefault(l => l.Name == "Marker");

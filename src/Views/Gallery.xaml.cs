@@ -39,7 +39,7 @@ public partial class Gallery : ElbenorContentPage
         
         var imageController = new ImageController();
 
-        var images2 = new List<InfoImage>();
+        var fullsizeImages = new List<InfoImage>();
         foreach (var image in _images)
         {
             var copyright = string.Empty;
@@ -48,13 +48,13 @@ public partial class Gallery : ElbenorContentPage
                 copyright = $"Foto: {image.Copyright}";
             }
             
-            images2.Add(new InfoImage
+            fullsizeImages.Add(new InfoImage
             {
                 ImageUrl = imageController.GetFullsizeImageUrl(image.ImageUrl),
                 Copyright = copyright
             });
         }
-        CarouselView.ItemsSource = images2;
+        CarouselView.ItemsSource = fullsizeImages;
 
         // The position is set after ItemsSource, so it indexes the new list.
         CarouselView.Position = _position;

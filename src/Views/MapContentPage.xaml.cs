@@ -181,12 +181,12 @@ public partial class MapContentPage
         {
             // The stored position is spherical Mercator; it must go back to degrees before MAUI's
             // Location accepts it, and Location takes latitude first.
-            var locat = SphericalMercator.ToLonLat(_currentLocation.X, _currentLocation.Y);
-            var loca = new Location(locat.lat, locat.lon);
+            var lonLat = SphericalMercator.ToLonLat(_currentLocation.X, _currentLocation.Y);
+            var destination = new Location(lonLat.lat, lonLat.lon);
             
             var options = new MapLaunchOptions{Name =_currentLocationName, NavigationMode = NavigationMode.Walking};
 
-            await Microsoft.Maui.ApplicationModel.Map.OpenAsync(loca, options);
+            await Microsoft.Maui.ApplicationModel.Map.OpenAsync(destination, options);
         }
     }
 }

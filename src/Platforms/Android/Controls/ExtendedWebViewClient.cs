@@ -12,18 +12,18 @@ namespace Elbenor.Platforms.Android.Controls;
 /// </summary>
 public class ExtendedWebViewClient : WebViewClient
 {
-    private readonly ExtendedWebView _webViewHandler;
+    private readonly ExtendedWebView _webView;
 
-    public ExtendedWebViewClient(ExtendedWebView webViewHandler)
+    public ExtendedWebViewClient(ExtendedWebView webView)
     {
-        _webViewHandler = webViewHandler;
+        _webView = webView;
     }
 
     public override void OnPageStarted(WebView? view, string? url, Bitmap? favicon)
     {
         // No source is known at page start, so null is passed.
         var eventArgs = new WebNavigatingEventArgs(Microsoft.Maui.WebNavigationEvent.NewPage, null!, url);
-        _webViewHandler.FireNavigating(eventArgs);
+        _webView.FireNavigating(eventArgs);
 
         base.OnPageStarted(view, url, favicon);
     }
@@ -42,10 +42,10 @@ public class ExtendedWebViewClient : WebViewClient
             }
 
             // Lets the control grow to the page height, e.g. for use inside a scroll view.
-            _webViewHandler.HeightRequest = view.ContentHeight;
-            var streamWebViewSource = new UrlWebViewSource { Url = url };
-            var webViewEventArgs = new WebNavigatedEventArgs(Microsoft.Maui.WebNavigationEvent.NewPage, streamWebViewSource, url!, WebNavigationResult.Success);
-            _webViewHandler.FireNavigated(webViewEventArgs);
+            _webView.HeightRequest = view.ContentHeight;
+            var webViewSource = new UrlWebViewSource { Url = url };
+            var webViewEventArgs = new WebNavigatedEventArgs(Microsoft.Maui.WebNavigationEvent.NewPage, webViewSource, url!, WebNavigationResult.Success);
+            _webView.FireNavigated(webViewEventArgs);
         }
 
         base.OnPageFinished(view, url);
