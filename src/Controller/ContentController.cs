@@ -40,8 +40,8 @@ public class ContentController : IContentController
         var result = false;
         try
         {
-            var ctrl = new AuthTokenService();
-            await ctrl.GetBearerTokenAsync(benutzername!, passwort!);
+            var authTokenService = new AuthTokenService();
+            await authTokenService.GetBearerTokenAsync(benutzername!, passwort!);
 
             var ping = await _elbenorApi.GetServerTime();
             if (ping != DateTime.MinValue)
@@ -199,8 +199,7 @@ public class ContentController : IContentController
 
     public async Task<MenuItem?> GetMenuItem(int menuId)
     {
-        var item = await _dataController.GetMenuItem(menuId);
-        MenuItem? result = item;
+        var result = await _dataController.GetMenuItem(menuId);
         if (result == null || DateTime.Now.Subtract(result.LastChange).TotalMinutes > CHECK_UPDATE_WAIT_TIME)
         {
             var current = Connectivity.Current.NetworkAccess;
@@ -271,8 +270,7 @@ public class ContentController : IContentController
         var lastUpdate = DateTime.MinValue;
         if (!forceRefreshData)
         {
-            var items = await _dataController.GetEvents(menuId);
-            result = items;
+            result = await _dataController.GetEvents(menuId);
         }
 
         if (result != null && result.Count > 0)
@@ -712,7 +710,7 @@ public class ContentController : IContentController
                 {
                     var rand = new Random(DateTime.Now.Microsecond);
                     var number = rand.Next(images.Count);
-                    return (ImageSource)images[number];
+                    return images[number];
                 }
             }
         }
@@ -721,7 +719,7 @@ public class ContentController : IContentController
             Trace.WriteLine(ex);
         }
 
-        return (ImageSource)"topimage.jpg";
+        return "topimage.jpg";
     }
 
     public static HtmlWebViewSource CreateContent(string? content = null)

@@ -19,5 +19,5 @@ public class ElbenorNavigationPage : NavigationPage
     /// <summary>
     /// Defaults to false; the constructor sets it to true.
     /// </summary>
-    public static readonly BindableProperty ShowIconProperty = BindableProperty.Create("ShowIcon", typeof(bool), typeof(ElbenorNavigationPage), false, BindingMode.TwoWay, null, null, null, null, null);
+    public static readonly BindableProperty ShowIconProperty = BindableProperty.Create(nameof(ShowIcon), typeof(bool), typeof(ElbenorNavigationPage), false, BindingMode.TwoWay);
 }

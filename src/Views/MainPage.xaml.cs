@@ -278,7 +278,7 @@ public partial class MainPage : ElbenorContentPage {
             App.ShowToast("Sie sind nun für den internen Bereich freigeschaltet!", ToastDuration.Long,
                 ToastType.Success);
         }
-        else if (result.State == 2) {
+        else if (result.State == (int)RegistrationState.Declined) {
             _settingService.RegisterGuid = string.Empty;
             App.ShowToast("Ihre Freischaltung für den internen Bereich wurde abgelehnt!", ToastDuration.Long,
                 ToastType.Error);
