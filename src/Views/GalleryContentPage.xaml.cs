@@ -11,19 +11,14 @@ namespace Elbenor.Views;
 
 public partial class GalleryContentPage
 {
-    /// <summary>IContentController</summary>
     private readonly IContentController _contentController;
 
-    /// <summary>_menuItem</summary>
     private readonly Models.MenuItem _menuItem;
 
-    /// <summary>_content</summary>
     private Models.ContentItem _content;
 
-    /// <summary>_isLoaded</summary>
     private bool _isLoaded;
 
-    /// <summary>_images</summary>
     private List<InfoImage> _images = [];
 
     /// <summary>
@@ -63,7 +58,7 @@ public partial class GalleryContentPage
         // the loaded images instead of querying again.
         if (!this._isLoaded)
         {
-            base.Title = this._menuItem.Label;
+            this.Title = this._menuItem.Label;
             this._content = await this._contentController.GetContent(this._menuItem.ItemId, false);
             if (this._content != null)
             {
