@@ -8,8 +8,8 @@ using Refit;
 namespace Elbenor.Services;
 
 /// <summary>
-/// Applies to every call: the client asks for gzip-encoded JSON, and each method below re-declares
-/// these plus the bearer header.
+/// Applies to every call: the client asks for gzip-encoded JSON; the methods below add the bearer
+/// header, and the token call its form content type.
 /// </summary>
 [Headers("Accept: application/json", "Content-Type: application/json", "Accept-Encoding: gzip")]
 public interface IElbenorApi
