@@ -213,17 +213,15 @@ public sealed class JobTests : IDisposable
         Assert.Contains("Status: \nIch bin sicher!\n[Ändern]", screen);
         phone.Run("gps 50.1 6.2");
         phone.Run("tap Ändern");
+        Assert.Contains("<Laden: Melde Sicherheitsstatus...>\n<Frage: Standort: Elbenor den Zugriff auf den Standort erlauben? [Zulassen] [Ablehnen]>", phone.Run("no"));
+        // Denied, the report goes without a position; allowed, the next one carries the phone's.
         screen = phone.Run("no");
         Assert.Contains("Status: \nIch bin nicht sicher!\n[Ändern]", screen);
         Assert.DoesNotContain("<Laden:", screen);
-        // Without location access the report goes without a position; allowed (here for an
-        // emergency call), the next one carries it.
         Assert.Contains("\"state\":\"notSafe\",\"longitude\":0,\"latitude\":0", server.Records("Sicherheitsstatus")[1]);
-        phone.Run("tap Notruf");
-        phone.Run("yes");
-        phone.Run("no");
         phone.Run("tap Ändern");
         phone.Run("no");
+        phone.Run("yes");
         Assert.Contains("\"state\":\"notSafe\",\"longitude\":6.2,\"latitude\":50.1", server.Records("Sicherheitsstatus")[2]);
     }
 

@@ -231,10 +231,14 @@ public static class Phone
         public Task<Location> GetLastKnownLocationAsync() => Located();
         public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) => Located();
 
-        /// <summary>As on Android, the position is given only with the location permission.</summary>
-        private static Task<Location> Located() => PhonePermissions.LocationGranted
-            ? Task.FromResult(Position)
-            : Task.FromException<Location>(new PermissionException("LocationWhenInUse permission was not granted: Denied"));
+        /// <summary>As on Android, the location permission is requested first and the position given only once it is granted.</summary>
+        private static async Task<Location> Located()
+        {
+            var status = await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
+            if (status != PermissionStatus.Granted)
+                throw new PermissionException($"LocationWhenInUse permission was not granted: {status}");
+            return Position;
+        }
 
         public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request) => Task.FromResult(false);
 

@@ -50,9 +50,6 @@ public static class PhonePermissions
             new HarmonyMethod(typeof(PhonePermissions), nameof(DisplayAlert)));
     }
 
-    /// <summary>True once the user has allowed either location permission.</summary>
-    internal static bool LocationGranted => Groups.Keys.Any(permission => _granted.Get(permission, false));
-
     private static PermissionStatus Status(Permissions.BasePermission permission) =>
         _granted.Get(permission.GetType().Name, false) ? PermissionStatus.Granted : PermissionStatus.Denied;
 

@@ -118,9 +118,10 @@ public sealed class Device
         while (DateTime.UtcNow < end)
         {
             Thread.Sleep(50);
-            // A loading dialog says the app is still at work, and so does background work (such as
-            // the database's) still waiting for a thread.
-            var busy = !_looper.IsIdle || Volatile.Read(ref _requests) > 0 || Dialogs?.LoadingText != null || ThreadPool.PendingWorkItemCount > 0;
+            // A loading dialog says the app is still at work, unless a system dialog in front of it
+            // waits for the user; so does background work (such as the database's) still waiting
+            // for a thread.
+            var busy = !_looper.IsIdle || Volatile.Read(ref _requests) > 0 || (Dialogs?.LoadingText != null && PhonePermissions.Dialog == null) || ThreadPool.PendingWorkItemCount > 0;
             var now = busy ? null : Screen(false);
             if (now != screen)
                 (screen, since) = (now, DateTime.UtcNow);
